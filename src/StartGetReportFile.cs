@@ -1,0 +1,84 @@
+using System;
+using System.Collections;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+
+using LNRASComLib;
+
+
+namespace SelriFen
+{
+	/// <summary>
+	/// Summary description for StartGetReportFile.
+	/// </summary>
+	public class StartGetReportFile :  LNRASPage
+	{
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+			// Put user code to initialize the page here
+			ExpirePageImmediately();
+			if(Request.HttpMethod == "POST")
+			{
+				//parse the post-formatted xml
+				Hashtable hashTable = ParseXML();
+
+				string strSessionID = "";
+				string strReportGuid = "";
+				string strOptionsFiltersXML = "";
+				string strReportDelimitersXML = "";
+				string strTaskID = "";
+				string strFileTypeTxt = "";
+				int iFileType = 0;
+				bool bUseOutlineImages = false;
+				bool bContinue = true;
+
+				bool bDoAppend = false;
+
+				if(bContinue)strSessionID = GetHashtableString(hashTable, "SessionID", out bContinue);
+				if(bContinue)strReportGuid = GetHashtableString(hashTable, "ReportGuid", out bContinue);
+				if(bContinue)strOptionsFiltersXML = GetHashtableString(hashTable, "OptionsFiltersXML", out bContinue);
+				if(bContinue)strReportDelimitersXML = GetHashtableString(hashTable, "ReportDelimitersXML", out bContinue);
+				if(bContinue)
+				{
+					strFileTypeTxt = GetHashtableString(hashTable, "FileType", out bContinue);
+					iFileType = int.Parse(strFileTypeTxt);
+				}
+				if(bContinue)
+				{
+					string strUseOutlineImagesFlag = GetHashtableString(hashTable, "UseOutlineImagesFlag", out bContinue);
+					bUseOutlineImages = (int.Parse(strUseOutlineImagesFlag) != 0); //needs to be boolean
+				}
+				if (bContinue)
+				{
+					bool bContinue2 = true;
+					string strDoAppend = GetHashtableString(hashTable, "DoAppend", out bContinue2);
+					bDoAppend = (int.Parse(strDoAppend) != 0); 
+				}
+				if(!bContinue)
+				{
+					ResponseError("1600");
+					return;
+				}						
+				try
+				{
+					Response.ContentType = "text/xml";			
+					Global.RasMgr.StartGetReportFile(strSessionID, strReportGuid, strOptionsFiltersXML, strReportDelimitersXML, (uint)iFileType, bUseOutlineImages, out strTaskID, bDoAppend);									
+					Response.Write(string.Format("<StartGetReportFileOK><TaskID>{0}</TaskID></StartGetReportFileOK>", strTaskID));
+				}
+				//catch any other exception
+				catch(Exception ex)
+				{
+					ResponseError("DEVERROR", ex.Message);
+				}
+			}
+			else
+			{
+				ReportNotPostedToTheClient();
+			}
+		}
+	}
+}
