@@ -107,6 +107,8 @@ namespace SelriFen
             }
 
             PropertyInfo pi = typeof(System.Web.HttpRuntime).GetProperty("FileChangesMonitor", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
+            if (pi == null) // Mono's HttpRuntime has no FileChangesMonitor
+                return;
             object monitor = pi.GetValue(null, null);
 
             FieldInfo fi = monitor.GetType().GetField("_dirMonSubdirs", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase);

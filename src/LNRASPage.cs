@@ -16,6 +16,11 @@ namespace SelriFen
 		public const string m_kstrArgumentException = "87";
 		public const string m_kstrInteralErr = "512";
 		
+		public string HttpMethod
+		{
+			get { return Request.HttpMethod; }
+		}
+
 
 		public void ExpirePageImmediately()
 		{

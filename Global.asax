@@ -1,0 +1,1 @@
+<%@ Application Inherits="SelriFen.Global" Language="C#" %>

@@ -1,0 +1,163 @@
+// Stand-in for the repository server's COM library LNRASComLib (not the real library):
+// the repository manager, over a SQLite repository (see stubs/Repository), with the members the pages call.
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using Mono.Data.Sqlite;
+
+namespace LNRASComLib
+{
+    public class LNRASMgr
+    {
+        private const int E_NOTIMPL = unchecked((int)0x80004001);
+
+        private string m_strRepositoryLocation = "";
+        private string m_strRepositoryDBName = "";
+        private string m_strTempPath = "";
+        private string m_strLogFile = "";
+        private string m_strLogLevelFile = "";
+        private string m_strNoiseWordsFile = "";
+        private string m_strReportPath = "";
+        private string m_strUserName = "";
+        private bool m_bExtractTextForImages = true;
+
+        // a path as the configuration gives it: '\' becomes '/', a relative path is taken from the web root
+        private static string ResolvePath(string strPath)
+        {
+            strPath = strPath.Replace('\\', '/');
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, strPath);
+        }
+
+        private SqliteConnection OpenAdminDB()
+        {
+            SqliteConnection oConn = new SqliteConnection("Data Source=" + Path.Combine(m_strRepositoryLocation, m_strRepositoryDBName));
+            oConn.Open();
+            return oConn;
+        }
+
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void SetRASConfigEx(string strRepositoryLocation, string strRepositoryDBName, string strTempPath, string strLogFile,
+            string strLogLevelFile, string strNoiseWordsFile, string strReportPath, string strUserName, bool bExtractTextForImages)
+        {
+            m_strRepositoryLocation = ResolvePath(strRepositoryLocation);
+            m_strRepositoryDBName = strRepositoryDBName;
+            m_strTempPath = ResolvePath(strTempPath);
+            m_strLogFile = ResolvePath(strLogFile);
+            m_strLogLevelFile = strLogLevelFile;
+            m_strNoiseWordsFile = strNoiseWordsFile;
+            m_strReportPath = ResolvePath(strReportPath);
+            m_strUserName = strUserName;
+            m_bExtractTextForImages = bExtractTextForImages;
+        }
+
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void Locate(out string strLocation, out string strName, out string strIdentity, out uint iVersionMajor, out uint iVersionMinor,
+            out string strCertificate, out string strDomain, out string strRasDomain, out string strDomainName)
+        {
+            using (SqliteConnection oConn = OpenAdminDB())
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT Name, Identity, VersionMajor, VersionMinor, Certificate, Domain, DomainName FROM Repository", oConn))
+            using (SqliteDataReader oReader = oCmd.ExecuteReader())
+            {
+                if (!oReader.Read())
+                    throw new COMException("The repository has no Repository row", unchecked((int)0x80070002));
+                strLocation = m_strRepositoryLocation;
+                strName = oReader.GetString(0);
+                strIdentity = oReader.GetString(1);
+                iVersionMajor = (uint)oReader.GetInt64(2);
+                iVersionMinor = (uint)oReader.GetInt64(3);
+                strCertificate = oReader.GetString(4);
+                strDomain = oReader.GetString(5);
+                strDomainName = oReader.GetString(6);
+                strRasDomain = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName;
+            }
+        }
+
+        public void Login(string strUserID, string strPwd, string strRasID, string strRasPwd, string strAccessToken, string strClientApp,
+            string strClientMachine, ref string strSessionID, ref uint iSessionTimeout)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void LoginUsingSessionId(string strSessionID, string strRasID, string strRasPwd, string strAccessToken, string strClientApp,
+            string strClientMachine, ref string strNewSessionID, ref uint iSessionTimeout)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void Logout(string strSessionID) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void FindSession(string strSessionID, ref uint iUserId, ref uint iCaseId) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void TouchSession(string strSessionID) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void OpenCase(string strSessionID, uint iCaseID) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void CloseCase(string strSessionID) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void PutFile(IStream oStream, string strSessionID, string strFile, string strType, string strHash, bool bZipped)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetFile(IStream oStream, string strSessionID, string strFile, string strType, string strHash, bool bGZip)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void FileExists(string strSessionID, string strFile, string strType, ref bool bExists)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void RemoveFile(string strSessionID, string strFile, string strType) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetAnnotationAttachmentFile(IStream oStream, string strSessionID, string strFilePath, string strHash)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetPexFile(IStream oStream, string strSessionID, string strFile, string strPexType, string strExhibitNames, string strHash)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void SqlCmd(IStream oStream, string strSessionID, bool bAdminDB, string strSql, string strHash)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void SqlCmdXml(IStream oStream, string strSessionID, bool bAdminDB, string strSql, string strHash)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetKeyFacts(IStream oStream, string strSessionID, int iKeyFactID) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetFileAnnotationNav(IStream oStream, string strSessionID, int iImageID, string strFile, string strType, string strTempDir,
+            bool bExtractImageText)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetFileTxExhibitNav(IStream oStream, string strSessionID, int iFileAttributeID, string strFile, string strType,
+            string strMatterGroup)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetContentExcerpt_35(IStream oStream, string strSessionID, int iFileID, string strFileType, ref int iRaw1, ref int iRaw2,
+            ref int iRaw3, ref int iRaw4, int iDispLoc, int iAnnotationID, string strReportOptionsXML, bool bUseLineBreaks,
+            bool bUseParaFormatting, int iPageLineNumStyle, bool bIncludeSource, bool bIsSmartTag, int iOcrSlice, out bool bExcerptIsImage,
+            out string strTitle, out string strDocLevelIssueCitation, out string strCitation, out string strTextExcerptRTF)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void BuildSearchIndex(string strSessionID, ref string strOutputDir) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void UpdateSearchIndex(string strSessionID, ref string strTaskID) { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetSearchResultCount(string strSessionID, string strFilterXML, string strReportGuid, ref string strTaskID)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GenerateReport(string strSessionID, uint iReportType, string strFiltersXML, ref string strReportGuid, ref string strTaskID)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void StartGetReportFile(string strSessionID, string strReportGuid, string strOptionsFiltersXML, string strReportDelimitersXML,
+            uint iFileType, bool bUseOutlineImages, out string strTaskID, bool bDoAppend)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void StartGetReportURL(string strSessionID, string strReportGuid, string strOptionsFilters, uint iStartId, uint iEndId,
+            uint iItemsPerPage, uint iZoomFactor, ref string strTaskID, ref string strURL)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetReportNavPane(IStream oStream, string strSessionID, string strReportGuid, uint iIssueId, uint iReportNavType,
+            uint iDocumentType, uint iDocumentID, uint iGroupIndex, uint iAnnotID, uint iIssueHilite, uint iAutoTagHilite,
+            uint iQuickMarkHilite, uint iSearchHilite, bool bConflateFlag, bool bShowIssueNumbering, bool bExtractImageText)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void GetReportFile(IStream oStream, string strSessionID, string strReportGuid, string strTaskID, bool bIsXML)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+
+        public void CheckLnWebTaskProgress(string strSessionID, string strTaskID, ref uint iProgressPercent, ref string strProgressString)
+        { throw new COMException("Not implemented", E_NOTIMPL); }
+    } // class LNRASMgr
+} // LNRASComLib

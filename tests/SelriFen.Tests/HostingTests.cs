@@ -1,0 +1,49 @@
+using System.Linq;
+using Xunit;
+
+namespace SelriFen.Tests
+{
+    [Collection("Service")]
+    public class HostingTests
+    {
+        private readonly ServiceFixture m_oService;
+
+        public HostingTests(ServiceFixture oService)
+        {
+            m_oService = oService;
+        }
+
+        [Fact]
+        public void LocateAnswersTheSampleRepository()
+        {
+            var (iStatus, strBody) = m_oService.Post("locate.aspx", "<Locate/>");
+            Assert.Equal(200, iStatus);
+            Assert.StartsWith("<LocateOK>", strBody);
+            Assert.Contains("<RepositoryName>Sample Repository</RepositoryName>", strBody);
+            Assert.Contains("<RepositoryIdentity>6F1C2A9E-3B4D-4E5F-8A7B-1C2D3E4F5A6B</RepositoryIdentity>", strBody);
+        }
+
+        [Fact]
+        public void GetOnAPageIsForbidden()
+        {
+            Assert.Equal(403, (int)m_oService.Client.GetAsync("WS/locate.aspx").Result.StatusCode);
+        }
+
+        [Fact]
+        public void LogoutWithoutSessionIdIsRefusedByThePage()
+        {
+            var (iStatus, strBody) = m_oService.Post("Logout.aspx", "<Logout/>");
+            Assert.Equal(299, iStatus);
+            Assert.StartsWith("<Error Number=\"1600\">", strBody);
+        }
+
+        [Fact]
+        public void DefaultPageIsNotCached()
+        {
+            var oResponse = m_oService.Client.GetAsync("").Result;
+            Assert.Contains("id=\"form1\"", oResponse.Content.ReadAsStringAsync().Result);
+            Assert.True(oResponse.Headers.CacheControl.NoStore);
+            Assert.Equal("no-cache", oResponse.Headers.Pragma.Single().Name);
+        }
+    }
+}

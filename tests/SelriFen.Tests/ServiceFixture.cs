@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace SelriFen.Tests
+{
+    // Runs ./start.sh on a free loopback port for the tests, and stops it after them.
+    public class ServiceFixture : IDisposable
+    {
+        private readonly Process m_oProcess;
+        public readonly HttpClient Client;
+
+        public ServiceFixture()
+        {
+            string strRoot = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(strRoot, "start.sh")))
+                strRoot = Path.GetDirectoryName(strRoot.TrimEnd('/'));
+            TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
+            oListener.Start();
+            int iPort = ((IPEndPoint)oListener.LocalEndpoint).Port;
+            oListener.Stop();
+
+            m_oProcess = Process.Start(new ProcessStartInfo("sh", "start.sh " + iPort) { WorkingDirectory = strRoot });
+            Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + iPort + "/") };
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    if (Client.GetAsync("").Result.StatusCode == HttpStatusCode.OK)
+                        break;
+                }
+                catch (AggregateException) when (i < 120)
+                {
+                }
+                Thread.Sleep(500);
+            }
+        }
+
+        public (int, string) Post(string strPage, string strXml)
+        {
+            HttpResponseMessage oResponse = Client.PostAsync("WS/" + strPage, new StringContent(strXml, Encoding.UTF8, "text/xml")).Result;
+            return ((int)oResponse.StatusCode, oResponse.Content.ReadAsStringAsync().Result);
+        }
+
+        public void Dispose()
+        {
+            m_oProcess.Kill(true);
+            m_oProcess.WaitForExit();
+        }
+    }
+
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    {
+    }
+}
