@@ -35,9 +35,11 @@ namespace SelriFen.Tests
                     if (Client.GetAsync("").Result.StatusCode == HttpStatusCode.OK)
                         break;
                 }
-                catch (AggregateException) when (i < 120)
+                catch (AggregateException)
                 {
                 }
+                if (i == 120)
+                    throw new TimeoutException("start.sh did not answer on port " + iPort);
                 Thread.Sleep(500);
             }
         }
