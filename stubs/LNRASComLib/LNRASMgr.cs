@@ -1,6 +1,7 @@
 // Stand-in for the repository server's COM library LNRASComLib (not the real library):
 // the repository manager, over a SQLite repository (see stubs/Repository), with the members the pages call.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -12,6 +13,18 @@ namespace LNRASComLib
     public class LNRASMgr
     {
         private const int E_NOTIMPL = unchecked((int)0x80004001);
+        private const int E_ACCESSDENIED = unchecked((int)0x80070005);
+        private const int E_FILENOTFOUND = unchecked((int)0x80070002);
+        private const uint m_kiSessionTimeout = 20; // minutes
+
+        private class Session
+        {
+            public uint iUserId;
+            public uint iCaseId;
+            public DateTime dtTouched = DateTime.Now;
+        }
+
+        private Dictionary<string, Session> m_colSessions = new Dictionary<string, Session>();
 
         private string m_strRepositoryLocation = "";
         private string m_strRepositoryDBName = "";
@@ -35,6 +48,28 @@ namespace LNRASComLib
             SqliteConnection oConn = new SqliteConnection("Data Source=" + Path.Combine(m_strRepositoryLocation, m_strRepositoryDBName));
             oConn.Open();
             return oConn;
+        }
+
+        // the session of that id, refused with 5 when it is unknown or untouched for longer than its timeout
+        private Session GetSession(string strSessionID)
+        {
+            Session oSession;
+            if (!m_colSessions.TryGetValue(strSessionID, out oSession))
+                throw new COMException("Unknown session", E_ACCESSDENIED);
+            if (DateTime.Now - oSession.dtTouched > TimeSpan.FromMinutes(m_kiSessionTimeout))
+            {
+                m_colSessions.Remove(strSessionID);
+                throw new COMException("The session has expired", E_ACCESSDENIED);
+            }
+            return oSession;
+        }
+
+        private string NewSession(uint iUserId, ref uint iSessionTimeout)
+        {
+            string strSessionID = Guid.NewGuid().ToString();
+            m_colSessions[strSessionID] = new Session { iUserId = iUserId };
+            iSessionTimeout = m_kiSessionTimeout;
+            return strSessionID;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -61,7 +96,7 @@ namespace LNRASComLib
             using (SqliteDataReader oReader = oCmd.ExecuteReader())
             {
                 if (!oReader.Read())
-                    throw new COMException("The repository has no Repository row", unchecked((int)0x80070002));
+                    throw new COMException("The repository has no Repository row", E_FILENOTFOUND);
                 strLocation = m_strRepositoryLocation;
                 strName = oReader.GetString(0);
                 strIdentity = oReader.GetString(1);
@@ -74,23 +109,69 @@ namespace LNRASComLib
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Login(string strUserID, string strPwd, string strRasID, string strRasPwd, string strAccessToken, string strClientApp,
             string strClientMachine, ref string strSessionID, ref uint iSessionTimeout)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            using (SqliteConnection oConn = OpenAdminDB())
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT UserId FROM Users WHERE LoginName = @LoginName AND Password = @Password", oConn))
+            {
+                oCmd.Parameters.AddWithValue("@LoginName", strUserID);
+                oCmd.Parameters.AddWithValue("@Password", strPwd);
+                object oUserId = oCmd.ExecuteScalar();
+                if (oUserId == null)
+                    throw new COMException("Wrong user name or password", E_ACCESSDENIED);
+                strSessionID = NewSession((uint)(long)oUserId, ref iSessionTimeout);
+            }
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void LoginUsingSessionId(string strSessionID, string strRasID, string strRasPwd, string strAccessToken, string strClientApp,
             string strClientMachine, ref string strNewSessionID, ref uint iSessionTimeout)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            strNewSessionID = NewSession(GetSession(strSessionID).iUserId, ref iSessionTimeout);
+        }
 
-        public void Logout(string strSessionID) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void Logout(string strSessionID)
+        {
+            GetSession(strSessionID);
+            m_colSessions.Remove(strSessionID);
+        }
 
-        public void FindSession(string strSessionID, ref uint iUserId, ref uint iCaseId) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void FindSession(string strSessionID, ref uint iUserId, ref uint iCaseId)
+        {
+            Session oSession = GetSession(strSessionID);
+            iUserId = oSession.iUserId;
+            iCaseId = oSession.iCaseId;
+        }
 
-        public void TouchSession(string strSessionID) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void TouchSession(string strSessionID)
+        {
+            GetSession(strSessionID).dtTouched = DateTime.Now;
+        }
 
-        public void OpenCase(string strSessionID, uint iCaseID) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void OpenCase(string strSessionID, uint iCaseID)
+        {
+            Session oSession = GetSession(strSessionID);
+            using (SqliteConnection oConn = OpenAdminDB())
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT COUNT(*) FROM Cases WHERE CaseId = @CaseId", oConn))
+            {
+                oCmd.Parameters.AddWithValue("@CaseId", (long)iCaseID);
+                if ((long)oCmd.ExecuteScalar() == 0)
+                    throw new COMException("No such case", E_FILENOTFOUND);
+            }
+            oSession.iCaseId = iCaseID;
+        }
 
-        public void CloseCase(string strSessionID) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void CloseCase(string strSessionID)
+        {
+            GetSession(strSessionID).iCaseId = 0;
+        }
 
         public void PutFile(IStream oStream, string strSessionID, string strFile, string strType, string strHash, bool bZipped)
         { throw new COMException("Not implemented", E_NOTIMPL); }

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 
 namespace SelriFen.Tests
@@ -48,6 +49,15 @@ namespace SelriFen.Tests
         {
             HttpResponseMessage oResponse = Client.PostAsync("WS/" + strPage, new StringContent(strXml, Encoding.UTF8, "text/xml")).Result;
             return ((int)oResponse.StatusCode, oResponse.Content.ReadAsStringAsync().Result);
+        }
+
+        // a new session of the sample user
+        public string Login()
+        {
+            var (iStatus, strBody) = Post("Login.aspx", "<Login><UserID>admin</UserID><Pwd>admin</Pwd><RasID/><RasPwd/><ClientApplication/>"
+                + "<AccessToken/><ClientMachine>test</ClientMachine></Login>");
+            Assert.Equal(200, iStatus);
+            return XElement.Parse(strBody).Element("SessionID").Value;
         }
 
         public void Dispose()
