@@ -43,7 +43,7 @@ namespace SelriFen
                 if (missingParameters == "")
                 {
                     if (zipped)
-                        Request.Filter = new Ionic.Zlib.GZipStream(Request.Filter, Ionic.Zlib.CompressionMode.Compress);
+                        Request.Filter = new Ionic.Zlib.GZipStream(Request.Filter, Ionic.Zlib.CompressionMode.Decompress);
                     IStreamWrapper strm = null;
                     try
                     {

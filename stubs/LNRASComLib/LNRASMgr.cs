@@ -15,6 +15,7 @@ namespace LNRASComLib
         private const int E_NOTIMPL = unchecked((int)0x80004001);
         private const int E_ACCESSDENIED = unchecked((int)0x80070005);
         private const int E_FILENOTFOUND = unchecked((int)0x80070002);
+        private const int ERROR_NO_CASE_OPEN = unchecked((int)0x8007139F);
         private const uint m_kiSessionTimeout = 20; // minutes
 
         private class Session
@@ -70,6 +71,50 @@ namespace LNRASComLib
             m_colSessions[strSessionID] = new Session { iUserId = iUserId };
             iSessionTimeout = m_kiSessionTimeout;
             return strSessionID;
+        }
+
+        // the folder of the session's open case, refused with 5023 when none is open
+        private string GetCaseFolder(string strSessionID)
+        {
+            uint iCaseId = GetSession(strSessionID).iCaseId;
+            if (iCaseId == 0)
+                throw new COMException("No case is open", ERROR_NO_CASE_OPEN);
+            return Path.Combine(m_strRepositoryLocation, iCaseId.ToString());
+        }
+
+        // a file of the open case: <case>/<Type>/<File>
+        private string GetCaseFile(string strSessionID, string strType, string strFile)
+        {
+            return Path.Combine(GetCaseFolder(strSessionID), strType, strFile);
+        }
+
+        // writes the file's bytes to the stream, 2 when it is not there
+        private static void WriteFile(IStream oStream, string strPath)
+        {
+            if (!File.Exists(strPath))
+                throw new COMException("File not found: " + Path.GetFileName(strPath), E_FILENOTFOUND);
+            byte[] abFile = File.ReadAllBytes(strPath);
+            oStream.Write(abFile, abFile.Length, IntPtr.Zero);
+        }
+
+        private static void ReadAll(IStream oStream, Stream oTarget)
+        {
+            byte[] abBuffer = new byte[65536];
+            IntPtr pcbRead = Marshal.AllocHGlobal(sizeof(int));
+            try
+            {
+                int iRead;
+                do
+                {
+                    oStream.Read(abBuffer, abBuffer.Length, pcbRead);
+                    iRead = Marshal.ReadInt32(pcbRead);
+                    oTarget.Write(abBuffer, 0, iRead);
+                } while (iRead > 0);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pcbRead);
+            }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -173,22 +218,48 @@ namespace LNRASComLib
             GetSession(strSessionID).iCaseId = 0;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void PutFile(IStream oStream, string strSessionID, string strFile, string strType, string strHash, bool bZipped)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            string strPath = GetCaseFile(strSessionID, strType, strFile);
+            Directory.CreateDirectory(Path.GetDirectoryName(strPath));
+            // a gzip body (bZipped) comes through the page's request filter already unzipped
+            using (FileStream oFile = File.Create(strPath))
+                ReadAll(oStream, oFile);
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetFile(IStream oStream, string strSessionID, string strFile, string strType, string strHash, bool bGZip)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            WriteFile(oStream, GetCaseFile(strSessionID, strType, strFile));
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void FileExists(string strSessionID, string strFile, string strType, ref bool bExists)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            bExists = File.Exists(GetCaseFile(strSessionID, strType, strFile));
+        }
 
-        public void RemoveFile(string strSessionID, string strFile, string strType) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void RemoveFile(string strSessionID, string strFile, string strType)
+        {
+            string strPath = GetCaseFile(strSessionID, strType, strFile);
+            if (!File.Exists(strPath))
+                throw new COMException("File not found: " + strFile, E_FILENOTFOUND);
+            File.Delete(strPath);
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetAnnotationAttachmentFile(IStream oStream, string strSessionID, string strFilePath, string strHash)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            WriteFile(oStream, GetCaseFile(strSessionID, "Attachments", strFilePath));
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetPexFile(IStream oStream, string strSessionID, string strFile, string strPexType, string strExhibitNames, string strHash)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            WriteFile(oStream, GetCaseFile(strSessionID, strPexType, strFile));
+        }
 
         public void SqlCmd(IStream oStream, string strSessionID, bool bAdminDB, string strSql, string strHash)
         { throw new COMException("Not implemented", E_NOTIMPL); }

@@ -60,6 +60,23 @@ namespace SelriFen.Tests
             return XElement.Parse(strBody).Element("SessionID").Value;
         }
 
+        // a new session of the sample user with the sample case open
+        public string OpenCase()
+        {
+            string strSessionID = Login();
+            Assert.Equal((200, "<OpenCaseOK/>"), Post("OpenCase.aspx", "<OpenCase><SessionID>" + strSessionID + "</SessionID><CaseID>1</CaseID></OpenCase>"));
+            return strSessionID;
+        }
+
+        public (int, string) PutFile(string strSessionID, string strType, string strFile, byte[] abBody, bool bGZip = false)
+        {
+            ByteArrayContent oContent = new ByteArrayContent(abBody);
+            oContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
+            HttpResponseMessage oResponse = Client.PostAsync("WS/PutFile.aspx?SessionID=" + strSessionID + "&FileName=" + strFile + "&FileType=" + strType
+                + "&GZip=" + (bGZip ? "TRUE" : "FALSE"), oContent).Result;
+            return ((int)oResponse.StatusCode, oResponse.Content.ReadAsStringAsync().Result);
+        }
+
         public void Dispose()
         {
             m_oProcess.Kill(true);
