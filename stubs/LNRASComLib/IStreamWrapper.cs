@@ -29,7 +29,8 @@ namespace LNRASComLib
 
         public virtual void Write(byte[] pv, int cb, IntPtr pcbWritten)
         {
-            stream.Write(pv, 0, cb);
+            if (cb > 0) // Mono's response stream refuses an empty write
+                stream.Write(pv, 0, cb);
             if (pcbWritten != IntPtr.Zero)
                 Marshal.WriteInt32(pcbWritten, cb);
         }

@@ -2,10 +2,14 @@
 // the repository manager, over a SQLite repository (see stubs/Repository), with the members the pages call.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
+using System.Text;
+using System.Xml;
 using Mono.Data.Sqlite;
 
 namespace LNRASComLib
@@ -86,6 +90,39 @@ namespace LNRASComLib
         private string GetCaseFile(string strSessionID, string strType, string strFile)
         {
             return Path.Combine(GetCaseFolder(strSessionID), strType, strFile);
+        }
+
+        private SqliteConnection OpenCaseDB(string strSessionID)
+        {
+            SqliteConnection oConn = new SqliteConnection("Data Source=" + Path.Combine(GetCaseFolder(strSessionID), "Case.db"));
+            oConn.Open();
+            return oConn;
+        }
+
+        private static void WriteText(IStream oStream, string strText)
+        {
+            byte[] abText = new UTF8Encoding(false).GetBytes(strText);
+            oStream.Write(abText, abText.Length, IntPtr.Zero);
+        }
+
+        // the command's rows as <strElement><Row Column="value" .../></strElement>
+        private static void WriteRowsXml(IStream oStream, SqliteCommand oCmd, string strElement)
+        {
+            StringBuilder sbXml = new StringBuilder();
+            using (XmlWriter oWriter = XmlWriter.Create(sbXml, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            using (SqliteDataReader oReader = oCmd.ExecuteReader())
+            {
+                oWriter.WriteStartElement(strElement);
+                while (oReader.Read())
+                {
+                    oWriter.WriteStartElement("Row");
+                    for (int i = 0; i < oReader.FieldCount; i++)
+                        oWriter.WriteAttributeString(XmlConvert.EncodeLocalName(oReader.GetName(i)), Convert.ToString(oReader.GetValue(i), CultureInfo.InvariantCulture));
+                    oWriter.WriteEndElement();
+                }
+                oWriter.WriteEndElement();
+            }
+            WriteText(oStream, sbXml.ToString());
         }
 
         // writes the file's bytes to the stream, 2 when it is not there
@@ -261,27 +298,87 @@ namespace LNRASComLib
             WriteFile(oStream, GetCaseFile(strSessionID, strPexType, strFile));
         }
 
+        // a line of column names, then a line a row, tab-separated
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SqlCmd(IStream oStream, string strSessionID, bool bAdminDB, string strSql, string strHash)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            StringBuilder sbText = new StringBuilder();
+            using (SqliteConnection oConn = bAdminDB ? OpenAdminDB() : OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand(strSql, oConn))
+            using (SqliteDataReader oReader = oCmd.ExecuteReader())
+            {
+                if (oReader.FieldCount > 0)
+                    sbText.Append(string.Join("\t", Enumerable.Range(0, oReader.FieldCount).Select(i => oReader.GetName(i)))).Append('\n');
+                while (oReader.Read())
+                    sbText.Append(string.Join("\t", Enumerable.Range(0, oReader.FieldCount).Select(i => Convert.ToString(oReader.GetValue(i), CultureInfo.InvariantCulture)))).Append('\n');
+            }
+            WriteText(oStream, sbText.ToString());
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SqlCmdXml(IStream oStream, string strSessionID, bool bAdminDB, string strSql, string strHash)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            using (SqliteConnection oConn = bAdminDB ? OpenAdminDB() : OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand(strSql, oConn))
+                WriteRowsXml(oStream, oCmd, "Rows");
+        }
 
-        public void GetKeyFacts(IStream oStream, string strSessionID, int iKeyFactID) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void GetKeyFacts(IStream oStream, string strSessionID, int iKeyFactID)
+        {
+            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM KeyFacts WHERE KeyFactID = @KeyFactID", oConn))
+            {
+                oCmd.Parameters.AddWithValue("@KeyFactID", iKeyFactID);
+                WriteRowsXml(oStream, oCmd, "KeyFacts");
+            }
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetFileAnnotationNav(IStream oStream, string strSessionID, int iImageID, string strFile, string strType, string strTempDir,
             bool bExtractImageText)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM Annotations WHERE File = @File", oConn))
+            {
+                oCmd.Parameters.AddWithValue("@File", strFile);
+                WriteRowsXml(oStream, oCmd, "FileAnnotationNav");
+            }
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetFileTxExhibitNav(IStream oStream, string strSessionID, int iFileAttributeID, string strFile, string strType,
             string strMatterGroup)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM Exhibits WHERE File = @File", oConn))
+            {
+                oCmd.Parameters.AddWithValue("@File", strFile);
+                WriteRowsXml(oStream, oCmd, "FileTxExhibitNav");
+            }
+        }
 
+        // lines iRaw1..iRaw2 (1-based, clamped to the file) of the text file <case>/<FileType>/<FileID>, as RTF
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetContentExcerpt_35(IStream oStream, string strSessionID, int iFileID, string strFileType, ref int iRaw1, ref int iRaw2,
             ref int iRaw3, ref int iRaw4, int iDispLoc, int iAnnotationID, string strReportOptionsXML, bool bUseLineBreaks,
             bool bUseParaFormatting, int iPageLineNumStyle, bool bIncludeSource, bool bIsSmartTag, int iOcrSlice, out bool bExcerptIsImage,
             out string strTitle, out string strDocLevelIssueCitation, out string strCitation, out string strTextExcerptRTF)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            string strPath = GetCaseFile(strSessionID, strFileType, iFileID.ToString());
+            if (!File.Exists(strPath))
+                throw new COMException("File not found: " + iFileID, E_FILENOTFOUND);
+            string[] astrLines = File.ReadAllLines(strPath);
+            iRaw1 = Math.Max(1, Math.Min(iRaw1, astrLines.Length));
+            iRaw2 = Math.Min(Math.Max(iRaw2, iRaw1), astrLines.Length);
+            IEnumerable<string> colExcerpt = astrLines.Skip(iRaw1 - 1).Take(iRaw2 - iRaw1 + 1)
+                .Select(strLine => strLine.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}"));
+            strTextExcerptRTF = "{\\rtf1 " + string.Join(bUseLineBreaks ? "\\par " : " ", colExcerpt) + "}";
+            bExcerptIsImage = strFileType == "Image";
+            strTitle = iFileID.ToString();
+            strDocLevelIssueCitation = "";
+            strCitation = string.Format("{0}:{1}-{2}", iFileID, iRaw1, iRaw2);
+        }
 
         public void BuildSearchIndex(string strSessionID, ref string strOutputDir) { throw new COMException("Not implemented", E_NOTIMPL); }
 
