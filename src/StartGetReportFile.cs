@@ -56,7 +56,8 @@ namespace SelriFen
 				{
 					bool bContinue2 = true;
 					string strDoAppend = GetHashtableString(hashTable, "DoAppend", out bContinue2);
-					bDoAppend = (int.Parse(strDoAppend) != 0); 
+					if(bContinue2)
+						bDoAppend = (int.Parse(strDoAppend) != 0); 
 				}
 				if(!bContinue)
 				{

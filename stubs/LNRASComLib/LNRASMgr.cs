@@ -10,13 +10,13 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using System.Xml;
+using System.Xml.Linq;
 using Mono.Data.Sqlite;
 
 namespace LNRASComLib
 {
     public class LNRASMgr
     {
-        private const int E_NOTIMPL = unchecked((int)0x80004001);
         private const int E_ACCESSDENIED = unchecked((int)0x80070005);
         private const int E_FILENOTFOUND = unchecked((int)0x80070002);
         private const int ERROR_NO_CASE_OPEN = unchecked((int)0x8007139F);
@@ -30,6 +30,15 @@ namespace LNRASComLib
         }
 
         private Dictionary<string, Session> m_colSessions = new Dictionary<string, Session>();
+
+        private class LnWebTask
+        {
+            public uint iPercent;
+            public string strProgress;
+            public string strOutputFile;
+        }
+
+        private Dictionary<string, LnWebTask> m_colTasks = new Dictionary<string, LnWebTask>();
 
         private string m_strRepositoryLocation = "";
         private string m_strRepositoryDBName = "";
@@ -106,23 +115,67 @@ namespace LNRASComLib
         }
 
         // the command's rows as <strElement><Row Column="value" .../></strElement>
-        private static void WriteRowsXml(IStream oStream, SqliteCommand oCmd, string strElement)
+        private static XElement RowsXml(SqliteCommand oCmd, string strElement)
         {
-            StringBuilder sbXml = new StringBuilder();
-            using (XmlWriter oWriter = XmlWriter.Create(sbXml, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            XElement oRows = new XElement(strElement);
             using (SqliteDataReader oReader = oCmd.ExecuteReader())
             {
-                oWriter.WriteStartElement(strElement);
                 while (oReader.Read())
-                {
-                    oWriter.WriteStartElement("Row");
-                    for (int i = 0; i < oReader.FieldCount; i++)
-                        oWriter.WriteAttributeString(XmlConvert.EncodeLocalName(oReader.GetName(i)), Convert.ToString(oReader.GetValue(i), CultureInfo.InvariantCulture));
-                    oWriter.WriteEndElement();
-                }
-                oWriter.WriteEndElement();
+                    oRows.Add(new XElement("Row", Enumerable.Range(0, oReader.FieldCount).Select(i =>
+                        new XAttribute(XmlConvert.EncodeLocalName(oReader.GetName(i)), Convert.ToString(oReader.GetValue(i), CultureInfo.InvariantCulture)))));
             }
-            WriteText(oStream, sbXml.ToString());
+            return oRows;
+        }
+
+        private static void WriteXml(IStream oStream, XElement oXml)
+        {
+            WriteText(oStream, oXml.ToString(SaveOptions.DisableFormatting));
+        }
+
+        // the work runs in the call, so a task is done when it is made
+        private string NewTask(string strProgress, string strOutputFile)
+        {
+            string strTaskID = Guid.NewGuid().ToString();
+            m_colTasks[strTaskID] = new LnWebTask { iPercent = 100, strProgress = strProgress, strOutputFile = strOutputFile };
+            return strTaskID;
+        }
+
+        private LnWebTask GetTask(string strSessionID, string strTaskID)
+        {
+            GetSession(strSessionID);
+            LnWebTask oTask;
+            if (!m_colTasks.TryGetValue(strTaskID, out oTask))
+                throw new COMException("Unknown task", E_FILENOTFOUND);
+            return oTask;
+        }
+
+        // fills the case's SearchIndex with the text of every file of the case (Type/File)
+        private string IndexCase(string strSessionID)
+        {
+            string strCaseFolder = GetCaseFolder(strSessionID);
+            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
+            {
+                new SqliteCommand("CREATE VIRTUAL TABLE IF NOT EXISTS SearchIndex USING fts4(File, Text); DELETE FROM SearchIndex", oConn).ExecuteNonQuery();
+                foreach (string strTypeFolder in Directory.GetDirectories(strCaseFolder))
+                    foreach (string strPath in Directory.GetFiles(strTypeFolder))
+                        using (SqliteCommand oCmd = new SqliteCommand("INSERT INTO SearchIndex(File, Text) VALUES(@File, @Text)", oConn))
+                        {
+                            oCmd.Parameters.AddWithValue("@File", Path.GetFileName(strTypeFolder) + "/" + Path.GetFileName(strPath));
+                            oCmd.Parameters.AddWithValue("@Text", File.ReadAllText(strPath));
+                            oCmd.ExecuteNonQuery();
+                        }
+            }
+            return strCaseFolder;
+        }
+
+        // the rows of a report that GenerateReport wrote, 2 when there is none
+        private XElement LoadReport(string strSessionID, string strReportGuid)
+        {
+            GetSession(strSessionID);
+            string strPath = Path.Combine(m_strReportPath, strReportGuid + ".xml");
+            if (!File.Exists(strPath))
+                throw new COMException("Unknown report: " + strReportGuid, E_FILENOTFOUND);
+            return XElement.Load(strPath);
         }
 
         // writes the file's bytes to the stream, 2 when it is not there
@@ -320,7 +373,7 @@ namespace LNRASComLib
         {
             using (SqliteConnection oConn = bAdminDB ? OpenAdminDB() : OpenCaseDB(strSessionID))
             using (SqliteCommand oCmd = new SqliteCommand(strSql, oConn))
-                WriteRowsXml(oStream, oCmd, "Rows");
+                WriteXml(oStream, RowsXml(oCmd, "Rows"));
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -330,7 +383,7 @@ namespace LNRASComLib
             using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM KeyFacts WHERE KeyFactID = @KeyFactID", oConn))
             {
                 oCmd.Parameters.AddWithValue("@KeyFactID", iKeyFactID);
-                WriteRowsXml(oStream, oCmd, "KeyFacts");
+                WriteXml(oStream, RowsXml(oCmd, "KeyFacts"));
             }
         }
 
@@ -342,7 +395,7 @@ namespace LNRASComLib
             using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM Annotations WHERE File = @File", oConn))
             {
                 oCmd.Parameters.AddWithValue("@File", strFile);
-                WriteRowsXml(oStream, oCmd, "FileAnnotationNav");
+                WriteXml(oStream, RowsXml(oCmd, "FileAnnotationNav"));
             }
         }
 
@@ -354,7 +407,7 @@ namespace LNRASComLib
             using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM Exhibits WHERE File = @File", oConn))
             {
                 oCmd.Parameters.AddWithValue("@File", strFile);
-                WriteRowsXml(oStream, oCmd, "FileTxExhibitNav");
+                WriteXml(oStream, RowsXml(oCmd, "FileTxExhibitNav"));
             }
         }
 
@@ -380,33 +433,120 @@ namespace LNRASComLib
             strCitation = string.Format("{0}:{1}-{2}", iFileID, iRaw1, iRaw2);
         }
 
-        public void BuildSearchIndex(string strSessionID, ref string strOutputDir) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void BuildSearchIndex(string strSessionID, ref string strOutputDir)
+        {
+            strOutputDir = IndexCase(strSessionID);
+        }
 
-        public void UpdateSearchIndex(string strSessionID, ref string strTaskID) { throw new COMException("Not implemented", E_NOTIMPL); }
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public void UpdateSearchIndex(string strSessionID, ref string strTaskID)
+        {
+            IndexCase(strSessionID);
+            strTaskID = NewTask("Done", null);
+        }
 
+        // counts the indexed files that match the words of the filter XML
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetSearchResultCount(string strSessionID, string strFilterXML, string strReportGuid, ref string strTaskID)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT COUNT(*) FROM SearchIndex WHERE SearchIndex MATCH @Match", oConn))
+            {
+                oCmd.Parameters.AddWithValue("@Match", XElement.Parse(strFilterXML).Value);
+                string strCount = oCmd.ExecuteScalar().ToString();
+                string strPath = Path.Combine(m_strReportPath, Guid.NewGuid() + ".xml");
+                File.WriteAllText(strPath, "<SearchCount>" + strCount + "</SearchCount>");
+                strTaskID = NewTask(strCount, strPath);
+            }
+        }
 
+        // the case's annotations as the report's rows, in <ReportPath>/<ReportGuid>.xml
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GenerateReport(string strSessionID, uint iReportType, string strFiltersXML, ref string strReportGuid, ref string strTaskID)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            if (string.IsNullOrEmpty(strReportGuid))
+                strReportGuid = Guid.NewGuid().ToString();
+            string strPath = Path.Combine(m_strReportPath, strReportGuid + ".xml");
+            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM Annotations", oConn))
+            {
+                XElement oReport = RowsXml(oCmd, "Report");
+                oReport.Add(new XAttribute("Guid", strReportGuid), new XAttribute("Type", iReportType));
+                File.WriteAllText(strPath, oReport.ToString(SaveOptions.DisableFormatting));
+            }
+            strTaskID = NewTask("Done", strPath);
+        }
 
+        // the report as XML (FileType 0) or tab-separated text, in <ReportPath>/<ReportGuid>.out
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StartGetReportFile(string strSessionID, string strReportGuid, string strOptionsFiltersXML, string strReportDelimitersXML,
             uint iFileType, bool bUseOutlineImages, out string strTaskID, bool bDoAppend)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            XElement oReport = LoadReport(strSessionID, strReportGuid);
+            StringBuilder sbOutput = new StringBuilder();
+            if (iFileType == 0)
+                sbOutput.Append(oReport.ToString(SaveOptions.DisableFormatting));
+            else
+            {
+                XElement oFirst = oReport.Elements("Row").FirstOrDefault();
+                if (oFirst != null)
+                    sbOutput.Append(string.Join("\t", oFirst.Attributes().Select(oAttr => oAttr.Name.LocalName))).Append('\n');
+                foreach (XElement oRow in oReport.Elements("Row"))
+                    sbOutput.Append(string.Join("\t", oRow.Attributes().Select(oAttr => oAttr.Value))).Append('\n');
+            }
+            string strPath = Path.Combine(m_strReportPath, strReportGuid + ".out");
+            if (bDoAppend)
+                File.AppendAllText(strPath, sbOutput.ToString());
+            else
+                File.WriteAllText(strPath, sbOutput.ToString());
+            strTaskID = NewTask("Done", strPath);
+        }
 
+        // rows iStartId..iEndId (1-based) of the report as an HTML table, in <ReportPath>/<ReportGuid>.html
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StartGetReportURL(string strSessionID, string strReportGuid, string strOptionsFilters, uint iStartId, uint iEndId,
             uint iItemsPerPage, uint iZoomFactor, ref string strTaskID, ref string strURL)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            XElement oReport = LoadReport(strSessionID, strReportGuid);
+            StringBuilder sbHtml = new StringBuilder("<html><body><table>");
+            foreach (XElement oRow in oReport.Elements("Row").Skip((int)iStartId - 1).Take((int)iEndId - (int)iStartId + 1))
+                sbHtml.Append("<tr>").Append(string.Concat(oRow.Attributes().Select(oAttr => "<td>" + System.Net.WebUtility.HtmlEncode(oAttr.Value) + "</td>"))).Append("</tr>");
+            sbHtml.Append("</table></body></html>");
+            string strPath = Path.Combine(m_strReportPath, strReportGuid + ".html");
+            File.WriteAllText(strPath, sbHtml.ToString());
+            strURL = new Uri(strPath).AbsoluteUri;
+            strTaskID = NewTask("Done", strPath);
+        }
 
+        // the report's rows (of iIssueId, when not 0), with the colours as attributes
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetReportNavPane(IStream oStream, string strSessionID, string strReportGuid, uint iIssueId, uint iReportNavType,
             uint iDocumentType, uint iDocumentID, uint iGroupIndex, uint iAnnotID, uint iIssueHilite, uint iAutoTagHilite,
             uint iQuickMarkHilite, uint iSearchHilite, bool bConflateFlag, bool bShowIssueNumbering, bool bExtractImageText)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            XElement oReport = LoadReport(strSessionID, strReportGuid);
+            WriteXml(oStream, new XElement("ReportNavPane",
+                new XAttribute("Issue", iIssueHilite), new XAttribute("AutoTag", iAutoTagHilite),
+                new XAttribute("QuickMark", iQuickMarkHilite), new XAttribute("SearchHilite", iSearchHilite),
+                oReport.Elements("Row").Where(oRow => iIssueId == 0 || (string)oRow.Attribute("IssueId") == iIssueId.ToString())));
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetReportFile(IStream oStream, string strSessionID, string strReportGuid, string strTaskID, bool bIsXML)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            LnWebTask oTask = GetTask(strSessionID, strTaskID);
+            if (oTask.strOutputFile == null)
+                throw new COMException("The task has no output", E_FILENOTFOUND);
+            WriteFile(oStream, oTask.strOutputFile);
+        }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void CheckLnWebTaskProgress(string strSessionID, string strTaskID, ref uint iProgressPercent, ref string strProgressString)
-        { throw new COMException("Not implemented", E_NOTIMPL); }
+        {
+            LnWebTask oTask = GetTask(strSessionID, strTaskID);
+            iProgressPercent = oTask.iPercent;
+            strProgressString = oTask.strProgress;
+        }
     } // class LNRASMgr
 } // LNRASComLib
