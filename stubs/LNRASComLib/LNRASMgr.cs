@@ -132,6 +132,17 @@ namespace LNRASComLib
             WriteText(oStream, oXml.ToString(SaveOptions.DisableFormatting));
         }
 
+        // the rows of a case DB query with one parameter, @Value, as <strElement>
+        private void WriteCaseRows(IStream oStream, string strSessionID, string strSql, object oValue, string strElement)
+        {
+            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
+            using (SqliteCommand oCmd = new SqliteCommand(strSql, oConn))
+            {
+                oCmd.Parameters.AddWithValue("@Value", oValue);
+                WriteXml(oStream, RowsXml(oCmd, strElement));
+            }
+        }
+
         // the work runs in the call, so a task is done when it is made
         private string NewTask(string strProgress, string strOutputFile)
         {
@@ -379,36 +390,21 @@ namespace LNRASComLib
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetKeyFacts(IStream oStream, string strSessionID, int iKeyFactID)
         {
-            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
-            using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM KeyFacts WHERE KeyFactID = @KeyFactID", oConn))
-            {
-                oCmd.Parameters.AddWithValue("@KeyFactID", iKeyFactID);
-                WriteXml(oStream, RowsXml(oCmd, "KeyFacts"));
-            }
+            WriteCaseRows(oStream, strSessionID, "SELECT * FROM KeyFacts WHERE KeyFactID = @Value", iKeyFactID, "KeyFacts");
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetFileAnnotationNav(IStream oStream, string strSessionID, int iImageID, string strFile, string strType, string strTempDir,
             bool bExtractImageText)
         {
-            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
-            using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM Annotations WHERE File = @File", oConn))
-            {
-                oCmd.Parameters.AddWithValue("@File", strFile);
-                WriteXml(oStream, RowsXml(oCmd, "FileAnnotationNav"));
-            }
+            WriteCaseRows(oStream, strSessionID, "SELECT * FROM Annotations WHERE File = @Value", strFile, "FileAnnotationNav");
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void GetFileTxExhibitNav(IStream oStream, string strSessionID, int iFileAttributeID, string strFile, string strType,
             string strMatterGroup)
         {
-            using (SqliteConnection oConn = OpenCaseDB(strSessionID))
-            using (SqliteCommand oCmd = new SqliteCommand("SELECT * FROM Exhibits WHERE File = @File", oConn))
-            {
-                oCmd.Parameters.AddWithValue("@File", strFile);
-                WriteXml(oStream, RowsXml(oCmd, "FileTxExhibitNav"));
-            }
+            WriteCaseRows(oStream, strSessionID, "SELECT * FROM Exhibits WHERE File = @Value", strFile, "FileTxExhibitNav");
         }
 
         // lines iRaw1..iRaw2 (1-based, clamped to the file) of the text file <case>/<FileType>/<FileID>, as RTF
