@@ -86,6 +86,7 @@ namespace SelriFen
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

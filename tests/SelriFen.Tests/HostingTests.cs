@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -44,6 +45,20 @@ namespace SelriFen.Tests
             Assert.Contains("id=\"form1\"", oResponse.Content.ReadAsStringAsync().Result);
             Assert.True(oResponse.Headers.CacheControl.NoStore);
             Assert.Equal("no-cache", oResponse.Headers.Pragma.Single().Name);
+        }
+
+        [Fact]
+        public void StartupFailureIsShownOnThePages()
+        {
+            string strRoot = Directory.CreateTempSubdirectory().FullName;
+            foreach (string strName in new[] { "bin", "WS", "stubs", "Global.asax", "start.sh", "nginx.conf" })
+                File.CreateSymbolicLink(Path.Combine(strRoot, strName), Path.Combine(ServiceFixture.Root, strName));
+            File.WriteAllText(Path.Combine(strRoot, "Web.config"), File.ReadAllText(Path.Combine(ServiceFixture.Root, "Web.config"))
+                .Replace("<appSettings>", "<appSettings><add key=\"NavPaneShouldExtractTextForImages\" value=\"yes\"/>"));
+            using (ServiceFixture oService = new ServiceFixture(strRoot))
+            {
+                Assert.Contains("Input string was not in a correct format", oService.Post("locate.aspx", "<Locate/>").Item2);
+            }
         }
     }
 }

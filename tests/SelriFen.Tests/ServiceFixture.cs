@@ -17,11 +17,24 @@ namespace SelriFen.Tests
         private readonly Process m_oProcess;
         public readonly HttpClient Client;
 
-        public ServiceFixture()
+        public static string Root
         {
-            string strRoot = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(strRoot, "start.sh")))
-                strRoot = Path.GetDirectoryName(strRoot.TrimEnd('/'));
+            get
+            {
+                string strRoot = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(strRoot, "start.sh")))
+                    strRoot = Path.GetDirectoryName(strRoot.TrimEnd('/'));
+                return strRoot;
+            }
+        }
+
+        public ServiceFixture() : this(Root)
+        {
+        }
+
+        // runs the start.sh of that web root
+        internal ServiceFixture(string strRoot)
+        {
             TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
             oListener.Start();
             int iPort = ((IPEndPoint)oListener.LocalEndpoint).Port;
@@ -33,7 +46,7 @@ namespace SelriFen.Tests
             {
                 try
                 {
-                    if (Client.GetAsync("").Result.StatusCode == HttpStatusCode.OK)
+                    if (Client.GetAsync("").Result.StatusCode != HttpStatusCode.BadGateway)
                         break;
                 }
                 catch (AggregateException)
