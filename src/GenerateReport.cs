@@ -29,7 +29,7 @@ namespace SelriFen
 				if(bContinue)
 				{
 					strReportTypeTxt = GetHashtableString(hashTable, "ReportType", out bContinue);
-					iReportType = int.Parse(strReportTypeTxt);
+					bContinue = int.TryParse(strReportTypeTxt, out iReportType);
 				}
 				if(bContinue)strReportGuid = GetHashtableString(hashTable, "ReportGuid", out bContinue);
 				if(bContinue)strFiltersXML = GetHashtableString(hashTable, "OptionsFiltersXML", out bContinue);

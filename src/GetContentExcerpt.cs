@@ -127,6 +127,11 @@ namespace SelriFen
 				{
 					ResponseError(m_kstrArgumentException, ex.Message);
 				}
+				//catch a parameter that is not a number
+				catch(FormatException ex)
+				{
+					ResponseError(m_kstrArgumentException, ex.Message);
+				}
 					
 			}
 			else

@@ -43,7 +43,7 @@ namespace SelriFen
 						bContinue = false;
 				}
 				if(bContinue)strType = GetHashtableString(hashTable, "File Attributes Type", out bContinue);
-				if(bContinue)iImageID = int.Parse(GetHashtableString(hashTable, "File Attributes ID", out bContinue));
+				if(bContinue)bContinue = int.TryParse(GetHashtableString(hashTable, "File Attributes ID"), out iImageID);
 				if(bContinue)
 				{
 					string strExtractImageText;
@@ -51,7 +51,9 @@ namespace SelriFen
 					strExtractImageText = GetHashtableString(hashTable, "ExtractImageText", out bContinue2);
 					if(bContinue2)
 					{	
-						bExtractImageText = (int.Parse(strExtractImageText) != 0); 
+						int iExtractImageText = 0;
+						bContinue = int.TryParse(strExtractImageText, out iExtractImageText);
+						bExtractImageText = (iExtractImageText != 0); 
 					}
 				}
 				if(!bContinue)

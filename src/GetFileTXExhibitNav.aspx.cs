@@ -38,7 +38,7 @@ namespace SelriFen
                 if (bStatus && (strFile.Contains(".") || strFile.Contains("\\")))
                     bStatus = false;
                 if (bStatus) strTxExhibitNavType = GetHashtableString(xmlNodes, "File Attributes Type", out bStatus);
-                if (bStatus) iFileAttributeID    = int.Parse(GetHashtableString(xmlNodes, "File Attributes ID", out bStatus));
+                if (bStatus) bStatus             = int.TryParse(GetHashtableString(xmlNodes, "File Attributes ID"), out iFileAttributeID);
 
                 if (!bStatus)
                 {

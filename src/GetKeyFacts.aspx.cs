@@ -33,7 +33,7 @@ namespace SelriFen
                 if (bStatus)
                 {
                     string strFID = GetHashtableString(xmlNodes, "KeyFactID", out bStatus);
-                    if (bStatus) iKeyFactID = int.Parse(strFID);
+                    if (bStatus) bStatus = int.TryParse(strFID, out iKeyFactID);
                 }
 
                 if (!bStatus)

@@ -35,7 +35,9 @@ namespace SelriFen
 				if(bContinue)strReportGuid = GetHashtableString(hashTable, "ReportGuid", out bContinue);
 				if(bContinue)strTaskID = GetHashtableString(hashTable, "TaskID", out bContinue);
 				if(bContinue)	{
-					bIsXML = (int.Parse(GetHashtableStringEx(hashTable, "IsXML")) != 0); //needs to be boolean
+					int iIsXML = 0;
+					bContinue = int.TryParse(GetHashtableString(hashTable, "IsXML"), out iIsXML);
+					bIsXML = (iIsXML != 0); //needs to be boolean
 				}
 				if(!bContinue)
 				{

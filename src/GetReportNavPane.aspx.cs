@@ -50,44 +50,46 @@ namespace SelriFen
                 if (bStatus)
                 {
                     string strIID = GetHashtableString(xmlNodes, "IssueId", out bStatus);
-                    iIssueId = int.Parse(strIID);
+                    bStatus = int.TryParse(strIID, out iIssueId);
                 }
                 if (bStatus)
                 {
                     string strRType = GetHashtableString(xmlNodes, "ReportNavType", out bStatus);
-                    iReportNavType = int.Parse(strRType);
+                    bStatus = int.TryParse(strRType, out iReportNavType);
                 }
                 if (bStatus)
                 {
                     string strDT = GetHashtableString(xmlNodes, "DocumentType", out bStatus);
-                    iDocumentType = int.Parse(strDT);
+                    bStatus = int.TryParse(strDT, out iDocumentType);
                 }
                 if (bStatus)
                 {
                     string strDID = GetHashtableString(xmlNodes, "DocID", out bStatus);
-                    iDocumentID = int.Parse(strDID);
+                    bStatus = int.TryParse(strDID, out iDocumentID);
                 }
                 if (bStatus)
                 {
                     string strGI = GetHashtableString(xmlNodes, "GroupIndex", out bStatus);
-                    iGroupIndex = int.Parse(strGI);
+                    bStatus = int.TryParse(strGI, out iGroupIndex);
                 }
                 if (bStatus)
                 {
                     string strAI = GetHashtableString(xmlNodes, "AnnotType", out bStatus);
-                    iAnnotID = int.Parse(strAI);
+                    bStatus = int.TryParse(strAI, out iAnnotID);
                 }
                 if (bStatus)
                 {
                     string strSIN = GetHashtableString(xmlNodes, "ShowIssueNumbering", out bStatus);
-                    bShowIssueNumbering = (0 == int.Parse(strSIN)) ? false : true;
+                    int iSIN = 0;
+                    bStatus = int.TryParse(strSIN, out iSIN);
+                    bShowIssueNumbering = (0 == iSIN) ? false : true;
                 }
                 if (bStatus)
-                    i64IssueHilite = UInt64.Parse(GetHashtableString(xmlNodes, "Colors Attributes Issue", out bStatus));
+                    bStatus = UInt64.TryParse(GetHashtableString(xmlNodes, "Colors Attributes Issue"), out i64IssueHilite);
                 if (bStatus)
-                    i64AutoTagHilite = UInt64.Parse(GetHashtableString(xmlNodes, "Colors Attributes AutoTag", out bStatus));
+                    bStatus = UInt64.TryParse(GetHashtableString(xmlNodes, "Colors Attributes AutoTag"), out i64AutoTagHilite);
                 if (bStatus)
-                    i64QuickMarkHilite = UInt64.Parse(GetHashtableString(xmlNodes, "Colors Attributes QuickMark", out bStatus));
+                    bStatus = UInt64.TryParse(GetHashtableString(xmlNodes, "Colors Attributes QuickMark"), out i64QuickMarkHilite);
                 
                 if (bStatus)
                 {
@@ -95,14 +97,16 @@ namespace SelriFen
                     string strSearchHilite = GetHashtableString(xmlNodes, "Colors Attributes SearchHilite", out bStatusOptional);
                     if (bStatusOptional)
                     {
-                        i64SearchHilite = UInt64.Parse(strSearchHilite);
+                        bStatus = UInt64.TryParse(strSearchHilite, out i64SearchHilite);
                     }
                 }
 
                 // Required Parameters
                 if (bStatus)
                 {
-                    bConflateFlag = (0 == int.Parse(GetHashtableStringEx(xmlNodes, "ConflateFlag"))) ? false : true;
+                    int iConflateFlag = 0;
+                    bStatus = int.TryParse(GetHashtableString(xmlNodes, "ConflateFlag"), out iConflateFlag);
+                    bConflateFlag = (0 == iConflateFlag) ? false : true;
                 }
 
                 // Optional Parameters
@@ -111,7 +115,7 @@ namespace SelriFen
                     bool bStatusOptional = true;
                     string strShowIssueNumbering = GetHashtableString(xmlNodes, "Colors Attributes SearchHilite", out bStatusOptional);
                     if (bStatusOptional)
-                        i64SearchHilite = UInt64.Parse(strShowIssueNumbering);
+                        bStatus = UInt64.TryParse(strShowIssueNumbering, out i64SearchHilite);
                 }
 
                 if (bStatus)
@@ -120,7 +124,9 @@ namespace SelriFen
                     string strExtractText = GetHashtableString(xmlNodes, "ExtractImageText", out extractTextOptional);
                     if (extractTextOptional)
                     {
-                        bExtractImageText = (0 == int.Parse(strExtractText)) ? false : true;
+                        int iExtractText = 0;
+                        bStatus = int.TryParse(strExtractText, out iExtractText);
+                        bExtractImageText = (0 == iExtractText) ? false : true;
                     }
                 }
                 if (!bStatus)

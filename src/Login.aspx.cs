@@ -46,7 +46,7 @@ namespace SelriFen
                 if (bStatus) rasPwd = GetHashtableString(xmlNodes, "RasPwd", out bStatus);
                 if (bStatus) clientApp = GetHashtableString(xmlNodes, "ClientApplication", out bStatus);
                 if (bStatus) accessToken = GetHashtableString(xmlNodes, "AccessToken", out bStatus);
-                clientMachine = GetHashtableStringEx(xmlNodes, "ClientMachine");
+                if (bStatus) clientMachine = GetHashtableString(xmlNodes, "ClientMachine", out bStatus);
 
                 if (!bStatus)
                 {

@@ -45,19 +45,23 @@ namespace SelriFen
 				if(bContinue)
 				{
 					strFileTypeTxt = GetHashtableString(hashTable, "FileType", out bContinue);
-					iFileType = int.Parse(strFileTypeTxt);
+					bContinue = int.TryParse(strFileTypeTxt, out iFileType);
 				}
 				if(bContinue)
 				{
 					string strUseOutlineImagesFlag = GetHashtableString(hashTable, "UseOutlineImagesFlag", out bContinue);
-					bUseOutlineImages = (int.Parse(strUseOutlineImagesFlag) != 0); //needs to be boolean
+					int iUseOutlineImages = 0;
+					bContinue = int.TryParse(strUseOutlineImagesFlag, out iUseOutlineImages);
+					bUseOutlineImages = (iUseOutlineImages != 0); //needs to be boolean
 				}
 				if (bContinue)
 				{
 					bool bContinue2 = true;
 					string strDoAppend = GetHashtableString(hashTable, "DoAppend", out bContinue2);
+					int iDoAppend = 0;
 					if(bContinue2)
-						bDoAppend = (int.Parse(strDoAppend) != 0); 
+						bContinue = int.TryParse(strDoAppend, out iDoAppend);
+					bDoAppend = (iDoAppend != 0); 
 				}
 				if(!bContinue)
 				{

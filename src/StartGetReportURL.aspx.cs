@@ -46,22 +46,22 @@ namespace SelriFen
                 if (bStatus)
                 {
                     strStartId = GetHashtableString(xmlNodes, "StartId", out bStatus);
-                    iStartId = int.Parse(strStartId);
+                    bStatus = int.TryParse(strStartId, out iStartId);
                 }
                 if (bStatus)
                 {
                     strEndId = GetHashtableString(xmlNodes, "EndId", out bStatus);
-                    iEndId = int.Parse(strEndId);
+                    bStatus = int.TryParse(strEndId, out iEndId);
                 }
                 if (bStatus)
                 {
                     strItemsPerPage = GetHashtableString(xmlNodes, "ItemsPerPage", out bStatus);
-                    iItemsPerPage = int.Parse(strItemsPerPage);
+                    bStatus = int.TryParse(strItemsPerPage, out iItemsPerPage);
                 }
                 if (bStatus)
                 {
                     strZoomFactor = GetHashtableString(xmlNodes, "ZoomFactor", out bStatus);
-                    iZoomFactor = int.Parse(strZoomFactor);
+                    bStatus = int.TryParse(strZoomFactor, out iZoomFactor);
                 }
                 
                 if (!bStatus)
@@ -87,7 +87,7 @@ namespace SelriFen
                         ref strTaskID,
                         ref strURL);
 
-                    Response.Write(String.Format("<StartGetReportURLOK><TaskID>{0}</TaskID><URL>{1}</URL></StartGetReportURLOK>", strTaskID, strURL));
+                    Response.Write(String.Format("<StartGetReportURLOK><TaskID>{0}</TaskID><URL>{1}</URL></StartGetReportURLOK>", strTaskID, System.Security.SecurityElement.Escape(strURL)));
                 }
                 catch (Exception ex)
                 {

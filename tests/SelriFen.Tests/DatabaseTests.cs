@@ -70,5 +70,17 @@ namespace SelriFen.Tests
             Assert.Equal("42:2-" + strClampedRaw2, oExcerpt.Element("Citation").Value);
             Assert.Equal(strRTF, oExcerpt.Element("TextExcerpt").Value);
         }
+
+        [Theory]
+        [InlineData("GetKeyFacts.aspx", "<KeyFactID>x</KeyFactID>", "1600")]
+        [InlineData("GetFileAnnotationNav.aspx", "<File Type=\"Text\" ID=\"x\">Nav1</File>", "1600")]
+        [InlineData("GetFileTXExhibitNav.aspx", "<File Type=\"Text\">Nav2</File>", "1600")]
+        [InlineData("GetContentExcerpt.aspx", "<File Type=\"Text\">x</File>", "87")]
+        public void IdThatIsNotANumberIsRefusedByThePage(string strPage, string strRequest, string strError)
+        {
+            var (iStatus, strBody) = m_oService.Post(strPage, "<X><SessionID>x</SessionID>" + strRequest + "</X>");
+            Assert.Equal(299, iStatus);
+            Assert.StartsWith("<Error Number=\"" + strError + "\">", strBody);
+        }
     }
 }

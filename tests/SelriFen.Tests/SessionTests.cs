@@ -84,5 +84,12 @@ namespace SelriFen.Tests
             Assert.Equal(299, iStatus);
             Assert.StartsWith("<Error Number=\"" + strError + "\">", strBody);
         }
+
+        [Fact]
+        public void LoginWithoutClientMachineIsRefusedByThePage()
+        {
+            Assert.Equal((299, "<Error Number=\"1600\">Could not parse the incoming xml document</Error>"), m_oService.Post("Login.aspx",
+                "<Login><UserID>admin</UserID><Pwd>admin</Pwd><RasID/><RasPwd/><ClientApplication/><AccessToken/></Login>"));
+        }
     }
 }

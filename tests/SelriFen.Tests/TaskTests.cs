@@ -116,5 +116,17 @@ namespace SelriFen.Tests
             Assert.Equal((299, "<Error Number=\"DEVERROR\">Unknown task</Error>"), m_oService.Post("GetReportFile.aspx",
                 "<X><SessionID>" + m_strSessionID + "</SessionID><ReportGuid></ReportGuid><TaskID>none</TaskID><IsXML>0</IsXML></X>"));
         }
+
+        [Theory]
+        [InlineData("GenerateReport.aspx", "")]
+        [InlineData("GetReportNavPane.aspx", "<ReportGuid/>")]
+        [InlineData("StartGetReportFile.aspx", "<ReportGuid/><OptionsFiltersXML/><ReportDelimitersXML/>")]
+        [InlineData("StartGetReportURL.aspx", "<ReportGuid/><OptionsFiltersXML/>")]
+        [InlineData("GetReportFile.aspx", "<ReportGuid/><TaskID/>")]
+        public void MissingNumberIsRefusedByThePage(string strPage, string strRequest)
+        {
+            Assert.Equal((299, "<Error Number=\"1600\">Could not parse the incoming xml document</Error>"),
+                m_oService.Post(strPage, "<X><SessionID>" + m_strSessionID + "</SessionID>" + strRequest + "</X>"));
+        }
     }
 }
