@@ -29,9 +29,9 @@ namespace SelriFen
             try
             {
                 FixAppDomainRestartWhenTouchingFiles();
-                string RASRepoLoc0cation = ConfigurationManager.AppSettings["RASRepositoryLocation"];
-                if (string.IsNullOrEmpty(RASRepoLoc0cation))
-                    RASRepoLoc0cation = "";
+                string RASRepoLocation = ConfigurationManager.AppSettings["RASRepositoryLocation"];
+                if (string.IsNullOrEmpty(RASRepoLocation))
+                    RASRepoLocation = "";
 
                 string RASRepoDBName = ConfigurationManager.AppSettings["RASRepositoryDBName"];
                 if (string.IsNullOrEmpty(RASRepoDBName))
@@ -74,7 +74,7 @@ namespace SelriFen
 
                 m_koRasMgr = new LNRASMgr();
                 m_koRasMgr.SetRASConfigEx(
-                    RASRepoLoc0cation,
+                    RASRepoLocation,
                     RASRepoDBName,
                     RASTempPath,
                     RASLogFile,

@@ -14,7 +14,7 @@ namespace SelriFen
 	public class LNRASPage : System.Web.UI.Page
 	{
 		public const string m_kstrArgumentException = "87";
-		public const string m_kstrInteralErr = "512";
+		public const string m_kstrInternalErr = "512";
 		
 		public string HttpMethod
 		{
@@ -115,7 +115,7 @@ namespace SelriFen
 
 		protected void SendErrorResponse(string strError)
 		{
-			ResponseError(m_kstrInteralErr, strError);
+			ResponseError(m_kstrInternalErr, strError);
 		}
 
 		// this is the most common error return version
