@@ -38,7 +38,7 @@ namespace SelriFen
 				// parameter GZip
 				bool bGZip = false;
 				string strGZip;
-				strGZip = strGZip = GetHashtableString(hashTable, "File Attributes GZip", out bContinue);
+				strGZip = GetHashtableString(hashTable, "File Attributes GZip", out bContinue);
 				if (bContinue) 
 				{
 					bGZip = (strGZip.ToUpper() == "TRUE");

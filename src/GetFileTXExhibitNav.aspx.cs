@@ -53,7 +53,7 @@ namespace SelriFen
                     Response.ContentType = "text/xml";
 
                     // Call the repository
-                    (Global.RasMgr).GetFileTxExhibitNav(strm,
+                    Global.RasMgr.GetFileTxExhibitNav(strm,
                         strSessionID,
                         iFileAttributeID,
                         strFile,

@@ -14,7 +14,6 @@ namespace SelriFen
             : base(httpResponse.OutputStream)
         {
   
-            stream = this.stream; // get at base class property
             m_HttpResponse = httpResponse;
 
 
