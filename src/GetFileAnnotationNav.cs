@@ -47,9 +47,9 @@ namespace SelriFen
 				if(bContinue)
 				{
 					string strExtractImageText;
-					bool bContinue2 = true;
-					strExtractImageText = GetHashtableString(hashTable, "ExtractImageText", out bContinue2);
-					if(bContinue2)
+					bool bExists = true;
+					strExtractImageText = GetHashtableString(hashTable, "ExtractImageText", out bExists);
+					if(bExists)
 					{	
 						int iExtractImageText = 0;
 						bContinue = int.TryParse(strExtractImageText, out iExtractImageText);

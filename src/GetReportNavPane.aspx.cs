@@ -113,9 +113,9 @@ namespace SelriFen
                 if (bStatus)
                 {
                     bool bStatusOptional = true;
-                    string strShowIssueNumbering = GetHashtableString(xmlNodes, "Colors Attributes SearchHilite", out bStatusOptional);
+                    string strSearchHilite = GetHashtableString(xmlNodes, "Colors Attributes SearchHilite", out bStatusOptional);
                     if (bStatusOptional)
-                        bStatus = UInt64.TryParse(strShowIssueNumbering, out i64SearchHilite);
+                        bStatus = UInt64.TryParse(strSearchHilite, out i64SearchHilite);
                 }
 
                 if (bStatus)

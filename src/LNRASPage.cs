@@ -121,8 +121,8 @@ namespace SelriFen
 		// this is the most common error return version
 		protected void ResponseError(string strErrorNumber, string strErrorText)
 		{
-			const int HTTP_INSUFFICIENT_STORAGE = 299;
-			Response.StatusCode = HTTP_INSUFFICIENT_STORAGE; 
+			const int HTTP_ERROR_STATUS = 299;
+			Response.StatusCode = HTTP_ERROR_STATUS; 
 			Response.ContentType = "text/xml";
 			XmlWriter xmlWriter = new XmlTextWriter(HttpContext.Current.Response.OutputStream, System.Text.Encoding.ASCII);		
 			xmlWriter.WriteStartElement("Error");			

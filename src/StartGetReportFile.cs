@@ -56,10 +56,10 @@ namespace SelriFen
 				}
 				if (bContinue)
 				{
-					bool bContinue2 = true;
-					string strDoAppend = GetHashtableString(hashTable, "DoAppend", out bContinue2);
+					bool bExists = true;
+					string strDoAppend = GetHashtableString(hashTable, "DoAppend", out bExists);
 					int iDoAppend = 0;
-					if(bContinue2)
+					if(bExists)
 						bContinue = int.TryParse(strDoAppend, out iDoAppend);
 					bDoAppend = (iDoAppend != 0); 
 				}
