@@ -82,7 +82,7 @@ namespace SelriFen
                     string strSIN = GetHashtableString(xmlNodes, "ShowIssueNumbering", out bStatus);
                     int iSIN = 0;
                     bStatus = int.TryParse(strSIN, out iSIN);
-                    bShowIssueNumbering = (0 == iSIN) ? false : true;
+                    bShowIssueNumbering = (0 != iSIN);
                 }
                 if (bStatus)
                     bStatus = UInt64.TryParse(GetHashtableString(xmlNodes, "Colors Attributes Issue"), out i64IssueHilite);
@@ -106,7 +106,7 @@ namespace SelriFen
                 {
                     int iConflateFlag = 0;
                     bStatus = int.TryParse(GetHashtableString(xmlNodes, "ConflateFlag"), out iConflateFlag);
-                    bConflateFlag = (0 == iConflateFlag) ? false : true;
+                    bConflateFlag = (0 != iConflateFlag);
                 }
 
                 // Optional Parameters
@@ -126,7 +126,7 @@ namespace SelriFen
                     {
                         int iExtractText = 0;
                         bStatus = int.TryParse(strExtractText, out iExtractText);
-                        bExtractImageText = (0 == iExtractText) ? false : true;
+                        bExtractImageText = (0 != iExtractText);
                     }
                 }
                 if (!bStatus)

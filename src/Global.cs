@@ -69,7 +69,7 @@ namespace SelriFen
                 string navPaneShouldExtractTextForImages = ConfigurationManager.AppSettings["NavPaneShouldExtractTextForImages"];
                 if (!string.IsNullOrEmpty(navPaneShouldExtractTextForImages))
                 {
-                    shouldExtractTextForImages = (0 == int.Parse(navPaneShouldExtractTextForImages)) ? false : true;
+                    shouldExtractTextForImages = (0 != int.Parse(navPaneShouldExtractTextForImages));
                 }
 
                 m_koRasMgr = new LNRASMgr();
