@@ -42,13 +42,7 @@ namespace LNRASComLib
 
         private string m_strRepositoryLocation = "";
         private string m_strRepositoryDBName = "";
-        private string m_strTempPath = "";
-        private string m_strLogFile = "";
-        private string m_strLogLevelFile = "";
-        private string m_strNoiseWordsFile = "";
         private string m_strReportPath = "";
-        private string m_strUserName = "";
-        private bool m_bExtractTextForImages = true;
 
         // a path as the configuration gives it: '\' becomes '/', a relative path is taken from the web root
         private static string ResolvePath(string strPath)
@@ -224,13 +218,7 @@ namespace LNRASComLib
         {
             m_strRepositoryLocation = ResolvePath(strRepositoryLocation);
             m_strRepositoryDBName = strRepositoryDBName;
-            m_strTempPath = ResolvePath(strTempPath);
-            m_strLogFile = ResolvePath(strLogFile);
-            m_strLogLevelFile = strLogLevelFile;
-            m_strNoiseWordsFile = strNoiseWordsFile;
             m_strReportPath = ResolvePath(strReportPath);
-            m_strUserName = strUserName;
-            m_bExtractTextForImages = bExtractTextForImages;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
